@@ -1,0 +1,19 @@
+using System;
+using System.Xml.XPath;
+using System.Windows.Forms;
+using daltenia;
+
+namespace SylaRia {
+    static class Program {
+        /// <summary>
+        /// Главная точка входа для приложения.
+        /// </summary>
+        [STAThread]
+        static void Main() {
+            SylaRia sylaria = new SylaRia();
+            sylaria.Init();
+
+            String resp = sylaria.Balance("2550000000015");
+        }
+    }
+}
