@@ -13,7 +13,8 @@ namespace SylaRia {
             SylaRia sylaria = new SylaRia();
             sylaria.Init();
 
-            String resp = sylaria.Balance("2550000000015");
+            decimal dBalance = sylaria.Balance("2550000000015");
+            Console.WriteLine(dBalance);
         }
     }
 }

@@ -2355,7 +2355,7 @@ namespace SylaRia
                     }
                 }
             }
-            if (sUnit.ToLower() == "sylaria")
+            if (sUnit == sDll)
                 sOldVer = cmn.ver.sVersion;
             else
                 if (sUnit.ToLower() == "loyterm")
@@ -2365,7 +2365,7 @@ namespace SylaRia
                         return;
                 }
                 else
-                    if (sUnit.ToLower() == "loyconhelp")
+                    if (sUnit == sHelp)
                     {
                         // Если каталога для документации нет - создаем его
                         if (!Directory.Exists(sDocDir))
