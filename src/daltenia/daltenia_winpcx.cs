@@ -310,7 +310,7 @@ namespace daltenia
             else
             {
                 int Summ = Convert.ToInt32(arq.Amount);
-                Balance = (int)((Double)this.lc.Cheque(arq.ClientID, CheckLocation, (decimal)Summ, "get") * 100);
+                Balance = (int)((Double)this.lc.Cheque(arq.ClientID, CheckLocation, Summ / 100m, "get") * 100);
             }
             if (Balance >= 0)
             {
@@ -381,7 +381,23 @@ namespace daltenia
         public int Reverse(object tObj)
         {
             Transaction t = (Transaction)tObj;
+            return PcxCode(lc.CancelTransaction(t.ClientID, t.ID));
+        }
 
+        /// <summary>
+        /// Код PCX по коду ошибки SylaRia
+        /// </summary>
+        private int PcxCode(decimal Return)
+        {
+            switch ((int)Return)
+            {
+                case -1:
+                    return 1;
+                case -2:
+                    return -212;
+                case -3:
+                    return -214;
+            }
             return 0;
         }
 
@@ -397,8 +413,19 @@ namespace daltenia
         {
             RefundRequest rrq = (RefundRequest)rrqObj;
             RefundResponse rrs = (RefundResponse)rrsObj;
+            string Receipt = "";
+            for (int i = 0; i < rrq.Extensions.GetCount(); i++)
+            {
+                Extension ext = (Extension)rrq.Extensions.GetItem(i);
+                if (ext.Type == "PURCHASE_EXT_PARAMS")
+                    Receipt = ext.GetParamByName("RECEIPT");
+            }
+            decimal Return = lc.GoodsReturn(rrq.ClientID, Receipt, Convert.ToInt32(rrq.Amount) / 100m, rrq.OrigID, DateTime.MinValue);
+            rrs.TransactionID = lc.GetTransactionID();
+            rrs.OperatorMessage = lc.GetMessage();
+            rrs.ChequeMessage = lc.GetMessage();
             rrsObj = rrs;
-            return 0;
+            return PcxCode(Return);
         }
 
 
@@ -642,6 +669,7 @@ namespace daltenia
 
         public Int64 Flush()
         {
+            lc.lctQueue.SendQueue();
             return 0;
         }
 
@@ -649,7 +677,7 @@ namespace daltenia
 
         public String GetVersion()
         {
-            return "";
+            return lc.GetVersion();
         }
 
 
@@ -686,39 +714,54 @@ namespace daltenia
 
         public CardInfoItem FindCardInfoItem( Collection c, String Name, String Type,  String Relation)
         {
-            CardInfoItem cii = new CardInfoItem();
-            return cii;
+            return FindCardInfoItem((object)c, Name, Type, Relation);
         }
 
 
 
         public FmtCardInfoItem FindFmtCardInfoItem( Collection c, String Name)
         {
-            FmtCardInfoItem fmt = new FmtCardInfoItem();
-            return fmt;
+            for (int i = 0; i < c.GetCount(); i++)
+            {
+                FmtCardInfoItem fmt = (FmtCardInfoItem)c.GetItem(i);
+                if (fmt.Name == Name)
+                    return fmt;
+            }
+            return null;
         }
 
 
 
         public PaymentItem FindPaymentItem( Collection c, String Mean)
         {
-            PaymentItem pi = new PaymentItem();
-            return pi;
+            for (int i = 0; i < c.GetCount(); i++)
+            {
+                PaymentItem pi = (PaymentItem)c.GetItem(i);
+                if (pi.PayMeans == Mean)
+                    return pi;
+            }
+            return null;
         }
 
 
 
         public Extension FindExtension( Collection c, String Type, Int64 Critical)
         {
-            Extension ext = new Extension();
-            return ext;
+            for (int i = 0; i < c.GetCount(); i++)
+            {
+                Extension ext = (Extension)c.GetItem(i);
+                if (ext.Type == Type && ext.Critical == Critical)
+                    return ext;
+            }
+            return null;
         }
 
 
 
         public String SHA1( String str)
         {
-            return "";
+            byte[] hash = System.Security.Cryptography.SHA1.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(str));
+            return BitConverter.ToString(hash).Replace("-", "").ToLower();
         }
 
 
