@@ -574,6 +574,7 @@ namespace SylaRia
             if (bNew)
             {//если такой кассы нет
                 SaleArray[] _sa = new SylaRia.SaleArray[saleArray.Length + 1];
+                saleArray.CopyTo(_sa, 0);
                 _sa[_sa.Length - 1] = new SylaRia.SaleArray();
                 _sa[_sa.Length - 1].PosServ = poss;
                 _sa[_sa.Length - 1].Sale = lct.Sale;
@@ -614,6 +615,7 @@ namespace SylaRia
             if (bNew)
             {// если такой кассы нет
                 SaleArray[] _sa = new SylaRia.SaleArray[saleArray.Length + 1];
+                saleArray.CopyTo(_sa, 0);
                 _sa[_sa.Length - 1] = new SylaRia.SaleArray();
                 _sa[_sa.Length - 1].PosServ = poss;
                 _sa[_sa.Length - 1].Sale = lct.Sale;
@@ -763,6 +765,7 @@ namespace SylaRia
             if (bNew)
             {//если такой кассы нет
                 SaleArray[] _sa = new SylaRia.SaleArray[saleArray.Length + 1];
+                saleArray.CopyTo(_sa, 0);
                 _sa[_sa.Length - 1] = new SylaRia.SaleArray();
                 _sa[_sa.Length - 1].PosServ = poss;
                 _sa[_sa.Length - 1].Sale = lct.Sale;
@@ -812,6 +815,7 @@ namespace SylaRia
             if (bNew)
             {//если такой кассы нет
                 SaleArray[] _sa = new SylaRia.SaleArray[saleArray.Length + 1];
+                saleArray.CopyTo(_sa, 0);
                 _sa[_sa.Length - 1] = new SylaRia.SaleArray();
                 _sa[_sa.Length - 1].PosServ = poss;
                 _sa[_sa.Length - 1].Sale = lct.Sale;
@@ -868,6 +872,7 @@ namespace SylaRia
             if (bNew)
             {//если такой кассы нет
                 SaleArray[] _sa = new SylaRia.SaleArray[saleArray.Length + 1];
+                saleArray.CopyTo(_sa, 0);
                 _sa[_sa.Length - 1] = new SylaRia.SaleArray();
                 _sa[_sa.Length - 1].PosServ = poss;
                 _sa[_sa.Length - 1].Sale = lct.Sale;
@@ -940,6 +945,7 @@ namespace SylaRia
             if (bNew)
             {//если такой кассы нет
                 SaleArray[] _sa = new SylaRia.SaleArray[saleArray.Length + 1];
+                saleArray.CopyTo(_sa, 0);
                 _sa[_sa.Length - 1] = new SylaRia.SaleArray();
                 _sa[_sa.Length - 1].PosServ = poss;
                 _sa[_sa.Length - 1].Sale = lct.Sale;
@@ -980,6 +986,7 @@ namespace SylaRia
             if (bNew)
             {//если такой кассы нет
                 SaleArray[] _sa = new SylaRia.SaleArray[saleArray.Length + 1];
+                saleArray.CopyTo(_sa, 0);
                 _sa[_sa.Length - 1] = new SylaRia.SaleArray();
                 _sa[_sa.Length - 1].PosServ = poss;
                 _sa[_sa.Length - 1].Sale = lct.Sale;
@@ -1044,6 +1051,7 @@ namespace SylaRia
             if (bNew)
             {//если такой кассы нет
                 SaleArray[] _sa = new SylaRia.SaleArray[saleArray.Length + 1];
+                saleArray.CopyTo(_sa, 0);
                 _sa[_sa.Length - 1] = new SylaRia.SaleArray();
                 _sa[_sa.Length - 1].PosServ = poss;
                 _sa[_sa.Length - 1].Sale = lct.Sale;
@@ -1093,6 +1101,7 @@ namespace SylaRia
             if (bNew)
             {//если такой кассы нет
                 SaleArray[] _sa = new SylaRia.SaleArray[saleArray.Length + 1];
+                saleArray.CopyTo(_sa, 0);
                 _sa[_sa.Length - 1] = new SylaRia.SaleArray();
                 _sa[_sa.Length - 1].PosServ = poss;
                 _sa[_sa.Length - 1].Sale = lct.Sale;
@@ -1144,6 +1153,7 @@ namespace SylaRia
             if (bNew)
             {//если такой кассы нет
                 SaleArray[] _sa = new SylaRia.SaleArray[saleArray.Length + 1];
+                saleArray.CopyTo(_sa, 0);
                 _sa[_sa.Length - 1] = new SylaRia.SaleArray();
                 _sa[_sa.Length - 1].PosServ = poss;
                 _sa[_sa.Length - 1].Sale = lct.Sale;
