@@ -29,12 +29,12 @@ namespace SylaRiaTests
             Environment.CurrentDirectory = Folder;
             ProcessingPort = FreePort();
             File.WriteAllText("cards.txt", "percent 5\n" + Card + " 1500.00\n");
-            File.WriteAllText(iniFile,
+            File.WriteAllText(iniFile, extraSettings +
                 "URL процессинга = http://127.0.0.1:" + ProcessingPort + UrlPath + "\n" +
                 "Адрес FTP для автообновления и передачи логов = ftp://127.0.0.1:" + FreePort() + "\n" +
                 "Время ожидания ответа процессинга, сек. = 5\n" +
                 "Идентификатор кассы Партнера = POS1\n" +
-                "Период отправки сохраненных операций на процессинг, мин. = 60\n" + extraSettings,
+                "Период отправки сохраненных операций на процессинг, мин. = 60\n",
                 new UTF8Encoding(false));
             StartProcessing();
         }
