@@ -40,21 +40,18 @@ namespace SylaRiaTests
                 "Имя пользователя FTP = sylaria\nПароль пользователя FTP = secret\n";
         }
 
-        [Fact]
-        public void NewerVersionIsDownloadedAndUnpacked()
+        /// <summary>
+        /// Запуск SylaRia, у которого FTP обновления отдает версию version
+        /// </summary>
+        private static void WithFtp(string version, Action<SylaRiaClass> check)
         {
             int port = TestPlace.FreePort();
             using (TestPlace place = new TestPlace(FtpSettings(port)))
-            using (Process ftp = StartFtp("1.3.0.0", port))
+            using (Process ftp = StartFtp(version, port))
             {
                 try
                 {
-                    SylaRiaClass sylaria = place.StartSylaRia();
-                    TestPlace.WaitFor(() => sylaria.IsUpdated(), 20);
-                    Assert.True(sylaria.IsUpdated());
-                    Assert.Equal(NewLibrary, File.ReadAllBytes("Update\\SylaRiaWin.dll"));
-                    Assert.Equal("1.3.0.0", File.ReadAllLines("Update\\SylaRiaWin.inf")[0]);
-                    Assert.Contains("Загружено обновление SylaRiaWin.dll", File.ReadAllText("loyconq.log"));
+                    check(place.StartSylaRia());
                 }
                 finally
                 {
@@ -64,26 +61,29 @@ namespace SylaRiaTests
         }
 
         [Fact]
+        public void NewerVersionIsDownloadedAndUnpacked()
+        {
+            WithFtp("1.3.0.0", sylaria =>
+            {
+                TestPlace.WaitFor(() => sylaria.IsUpdated(), 20);
+                Assert.True(sylaria.IsUpdated());
+                Assert.Equal(NewLibrary, File.ReadAllBytes("Update\\SylaRiaWin.dll"));
+                Assert.Equal("1.3.0.0", File.ReadAllLines("Update\\SylaRiaWin.inf")[0]);
+                Assert.Contains("Загружено обновление SylaRiaWin.dll", File.ReadAllText("loyconq.log"));
+            });
+        }
+
+        [Fact]
         public void OlderVersionIsNotDownloaded()
         {
-            int port = TestPlace.FreePort();
-            using (TestPlace place = new TestPlace(FtpSettings(port)))
-            using (Process ftp = StartFtp("1.0.0.0", port))
+            WithFtp("1.0.0.0", sylaria =>
             {
-                try
-                {
-                    SylaRiaClass sylaria = place.StartSylaRia();
-                    TestPlace.WaitFor(() => File.Exists("Update\\New\\LoyUpd.inf"), 20);
-                    Assert.True(File.Exists("Update\\New\\SylaRiaWin.inf"));
-                    Assert.False(sylaria.IsUpdated());
-                    Assert.False(File.Exists("Update\\SylaRiaWin.dll"));
-                    Assert.False(File.Exists("Update\\SylaRiaWin.inf"));
-                }
-                finally
-                {
-                    ftp.Kill();
-                }
-            }
+                TestPlace.WaitFor(() => File.Exists("Update\\New\\LoyUpd.inf"), 20);
+                Assert.True(File.Exists("Update\\New\\SylaRiaWin.inf"));
+                Assert.False(sylaria.IsUpdated());
+                Assert.False(File.Exists("Update\\SylaRiaWin.dll"));
+                Assert.False(File.Exists("Update\\SylaRiaWin.inf"));
+            });
         }
     }
 }
