@@ -46,6 +46,8 @@ namespace SylaRia
         {
             this.cmn = cmn;
             Transaction = NewTransaction(null, new Sale());
+            // Проверка сертификата процессинга для https
+            ServicePointManager.CertificatePolicy = new TrustAllCertificatePolicy();
         }
 
         /// <summary>
@@ -380,7 +382,7 @@ namespace SylaRia
             sRight = sRight + "";
             string sText = sLeft.Length + sRight.Length < iWidth ? sLeft + sRight.PadLeft(iWidth - sLeft.Length) : sLeft + " " + sRight;
             string sLines = "";
-            for (; sText.Length > iWidth; sText = sText.Substring(iWidth))
+            for (; sText.Length > iWidth && iWidth > 0; sText = sText.Substring(iWidth))
                 sLines += sText.Substring(0, iWidth) + NextLine();
             return sLines + sText + NextLine();
         }
