@@ -218,8 +218,8 @@ namespace daltenia
                     {
                         SylaRia.Transaction response = lc.GetTransaction();
                         ars.Transaction.ID = response.TransactionID;
-                        ars.Transaction.Location = this.Terminal;
-                        ars.Transaction.Terminal = this.Location;
+                        ars.Transaction.Location = this.Location;
+                        ars.Transaction.Terminal = this.Terminal;
                         ars.Transaction.PartnerID = this.PartnerID;
                         ars.Transaction.ClientID = arq.ClientID;
                         ars.Transaction.ClientIDType = arq.ClientIDType;
@@ -318,8 +318,8 @@ namespace daltenia
                 Bonus = (int)(this.lc.Cheque((decimal)(WriteOff / 100.0)) * 100);
                 SylaRia.Transaction response = lc.GetTransaction();
                 ars.Transaction.ID = response.TransactionID;
-                ars.Transaction.Location = this.Terminal;
-                ars.Transaction.Terminal = this.Location;
+                ars.Transaction.Location = this.Location;
+                ars.Transaction.Terminal = this.Terminal;
                 ars.Transaction.PartnerID = this.PartnerID;
                 ars.Transaction.ClientID = arq.ClientID;
                 ars.Transaction.ClientIDType = arq.ClientIDType;

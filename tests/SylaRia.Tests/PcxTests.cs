@@ -113,8 +113,12 @@ namespace SylaRiaTests
             using (new TestPlace("", PcxIni))
             {
                 winpcx pcx = StartPcx();
+                pcx.Terminal = "T1";
+                pcx.Location = "L1";
                 AuthResponse ars = pcx.CreateAuthResponse();
                 Assert.Equal(0, pcx.AuthPoints(Purchase(pcx, 50000, true), ars));
+                Assert.Equal("T1", ars.Transaction.Terminal);
+                Assert.Equal("L1", ars.Transaction.Location);
                 Assert.Equal("99000", ars.MaxChequePoints);
                 Assert.NotEmpty(ars.TransactionID);
                 Assert.Contains("Начислено баллов: 25", ars.ChequeMessage);
