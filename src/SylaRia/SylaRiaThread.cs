@@ -458,21 +458,35 @@ namespace SylaRia
             {
                 byte[] arr = Encoding.UTF8.GetBytes(sXml);
                 Stream st = request.GetRequestStream();
-                st.Write(arr, 0, arr.Length);
-                st.Close();
+                try
+                {
+                    st.Write(arr, 0, arr.Length);
+                }
+                finally
+                {
+                    st.Close();
+                }
                 WebResponse response = request.GetResponse();
-                nav = new XPathDocument(response.GetResponseStream()).CreateNavigator();
-                response.Close();
+                try
+                {
+                    nav = new XPathDocument(response.GetResponseStream()).CreateNavigator();
+                }
+                finally
+                {
+                    response.Close();
+                }
             }
-            catch (WebException ex)
+            catch (Exception ex) when (ex is WebException || ex is IOException || ex is XmlException)
             {
-                bool bAnswered = ex.Status == WebExceptionStatus.ProtocolError;
+                bool bAnswered = ex is WebException && ((WebException)ex).Status == WebExceptionStatus.ProtocolError;
                 tr.Message = (bAnswered ? "Процессинг отклонил запрос: " : "Процессинг недоступен: ") + ex.Message;
                 WriteLog(Now() + " " + tr.Message);
                 return bAnswered ? -2 : -1;
             }
             tr.TransactionID = Value(nav, "TransactionID");
-            tr.Processed = XmlConvert.ToDateTime(Value(nav, "Processed"), XmlDateTimeSerializationMode.Unspecified);
+            string sProcessed = Value(nav, "Processed");
+            if (sProcessed != "")
+                tr.Processed = XmlConvert.ToDateTime(sProcessed, XmlDateTimeSerializationMode.Unspecified);
             tr.ReturnCode = Str2Int(Value(nav, "ReturnCode"));
             tr.Message = Value(nav, "Message");
             tr.ChargedBonus = Str2Decimal(Value(nav, "ChargedBonus"));

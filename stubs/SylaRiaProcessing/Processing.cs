@@ -229,7 +229,9 @@ namespace SylaRiaProcessing
             xw.WriteStartElement("Transaction");
             xw.WriteElementString("RequestID", sRequestID);
             xw.WriteElementString("TransactionID", sID);
-            xw.WriteElementString("Processed", XmlConvert.ToString(DateTime.Now, XmlDateTimeSerializationMode.Unspecified));
+            // Время обработки есть только в ответе на выполненную операцию
+            if (iCode == 0)
+                xw.WriteElementString("Processed", XmlConvert.ToString(DateTime.Now, XmlDateTimeSerializationMode.Unspecified));
             xw.WriteElementString("ReturnCode", XmlConvert.ToString(iCode));
             xw.WriteElementString("Message", sMessage);
             xw.WriteElementString("ChargedBonus", XmlConvert.ToString(dCharged));
