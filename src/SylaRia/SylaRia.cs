@@ -2260,57 +2260,64 @@ namespace SylaRia
             if (bUpdateProcess)
                 return;
             bUpdateProcess = true;
-            FtpWebRequest request = (FtpWebRequest)WebRequest.Create(cmn.sFTP);
-            if (cmn.bUseProxy)
-            {
-                WebProxy proxy = new WebProxy(cmn.sHttpProxy, cmn.sHttpPort);
-                proxy.Credentials =
-                    new NetworkCredential(cmn.sProxyUser, cmn.sProxyPassword, cmn.sProxyDomain);
-                request.Proxy = proxy;
-            }
-            request.Credentials = new NetworkCredential(cmn.sFTPUser, cmn.sFTPPassword);
-            request.Method = "NLST";
-            request.UsePassive = true;
             try
             {
-                request.GetResponse();
-            }
-            catch
-            {
-                lctQueue.WriteLog(lctQueue.Now() + " Ресурс обновления " + cmn.sFTP + " недоступен");
-            }
-            // Библиотека
-            CheckUpdate(sDll, "dll");
-            // Терминал и документация
-            if (cmn.ver.sTermVersion != null)
-            {
-                CheckUpdate(sTerm, "exe");
-                CheckUpdate(sHelp, "docx");
-            }
-            // Процедура обновления
-            CheckUpdate(sUpd, "exe");
-            string sUpdater = "LoyUpd.exe";
-            if (!bUpdaterStarted)
-            {
-                // Если есть свежий Loyupd.exe - заменяем его
-                if (File.Exists(sUpdateDir + "\\" + sUpdater))
+                FtpWebRequest request = (FtpWebRequest)WebRequest.Create(cmn.sFTP);
+                if (cmn.bUseProxy)
                 {
-                    try
+                    WebProxy proxy = new WebProxy(cmn.sHttpProxy, cmn.sHttpPort);
+                    proxy.Credentials =
+                        new NetworkCredential(cmn.sProxyUser, cmn.sProxyPassword, cmn.sProxyDomain);
+                    request.Proxy = proxy;
+                }
+                request.Credentials = new NetworkCredential(cmn.sFTPUser, cmn.sFTPPassword);
+                request.Method = "NLST";
+                request.UsePassive = true;
+                try
+                {
+                    request.GetResponse().Close();
+                }
+                catch
+                {
+                    lctQueue.WriteLog(lctQueue.Now() + " Ресурс обновления " + cmn.sFTP + " недоступен");
+                }
+                // Библиотека
+                CheckUpdate(sDll, "dll");
+                // Терминал и документация
+                if (cmn.ver.sTermVersion != null)
+                {
+                    CheckUpdate(sTerm, "exe");
+                    CheckUpdate(sHelp, "docx");
+                }
+                // Процедура обновления
+                CheckUpdate(sUpd, "exe");
+                string sUpdater = "LoyUpd.exe";
+                if (!bUpdaterStarted)
+                {
+                    // Если есть свежий Loyupd.exe - заменяем его
+                    if (File.Exists(sUpdateDir + "\\" + sUpdater))
                     {
-                        File.Copy(sUpdateDir + "\\" + sUpdater, sUpdater, true);
-                        File.Delete(sUpdateDir + "\\" + sUpdater);
+                        try
+                        {
+                            File.Copy(sUpdateDir + "\\" + sUpdater, sUpdater, true);
+                            File.Delete(sUpdateDir + "\\" + sUpdater);
+                        }
+                        catch { }
                     }
-                    catch { }
+                    // Запускаем Loyupd.exe если есть хоть какие-то обновления
+                    if (File.Exists(sUpdater) &
+                        (File.Exists(sUpdateDir + "\\SylaRiaWin.dll") | 
+                        File.Exists(sUpdateDir + "\\LoyTerm.exe") |
+                        File.Exists(sUpdateDir + "\\SylaRiaHelp.docx")))
+                    {
+                        bUpdaterStarted = true;
+                        System.Diagnostics.Process.Start(sUpdater);
+                    }
                 }
-                // Запускаем Loyupd.exe если есть хоть какие-то обновления
-                if (File.Exists(sUpdater) &
-                    (File.Exists(sUpdateDir + "\\SylaRiaWin.dll") | 
-                    File.Exists(sUpdateDir + "\\LoyTerm.exe") |
-                    File.Exists(sUpdateDir + "\\SylaRiaHelp.docx")))
-                {
-                    bUpdaterStarted = true;
-                    System.Diagnostics.Process.Start(sUpdater);
-                }
+            }
+            catch (Exception ex)
+            {
+                lctQueue.WriteLog(lctQueue.Now() + " Ошибка обновления: " + ex.Message);
             }
             bUpdateProcess = false;
         }
@@ -2499,9 +2506,14 @@ namespace SylaRia
             request.Credentials = new NetworkCredential(cmn.sFTPUser, cmn.sFTPPassword);
             request.Method = "RETR";
             request.UsePassive = true;
+            FtpWebResponse response = null;
+            FileStream fs = null;
+            GZipStream zs = null;
+            FileStream fsRes = null;
+            string sTmpName = sUpdateDir + "\\" + sUnit + "." + sExt;
             try
             {
-                FtpWebResponse response = (FtpWebResponse)request.GetResponse();
+                response = (FtpWebResponse)request.GetResponse();
                 Stream resStream = response.GetResponseStream();
                 byte[] arr = { };
                 int i;
@@ -2516,17 +2528,16 @@ namespace SylaRia
                 response.Close();
                 // Create new file
                 string sFile = sNewDir + "\\" + sName;
-                FileStream fs = new FileStream(sFile, FileMode.Create);
+                fs = new FileStream(sFile, FileMode.Create);
                 fs.Write(arr, 0, arr.Length);
                 fs.Close();
                 // Извлечение из архива в каталог обновления sUpdateDir
                 if (bDecompress)
                 {
                     fs = new FileStream(sFile, FileMode.Open);
-                    GZipStream zs = new GZipStream(fs, CompressionMode.Decompress);
+                    zs = new GZipStream(fs, CompressionMode.Decompress);
                     arr = new byte[fs.Length];
-                    string sTmpName = sUpdateDir + "\\" + sUnit + "." + sExt;
-                    FileStream fsRes = new FileStream(sTmpName, FileMode.Create);
+                    fsRes = new FileStream(sTmpName, FileMode.Create);
                     while ((i = zs.Read(arr, 0, arr.Length)) > 0)
                         fsRes.Write(arr, 0, i);
                     zs.Close();
@@ -2536,8 +2547,21 @@ namespace SylaRia
                 }
                 return true;
             }
-            catch
+            catch (Exception ex)
             {
+                // Потоки закрываются, недокачанный или поврежденный модуль удаляется из каталога обновления
+                if (response != null)
+                    response.Close();
+                if (zs != null)
+                    zs.Close();
+                if (fs != null)
+                    fs.Close();
+                if (fsRes != null)
+                {
+                    fsRes.Close();
+                    File.Delete(sTmpName);
+                    lctQueue.WriteLog(lctQueue.Now() + " Ошибка распаковки " + sName + ": " + ex.Message);
+                }
             }
             return false;
         }

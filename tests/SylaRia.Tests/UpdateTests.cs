@@ -15,7 +15,7 @@ namespace SylaRiaTests
         /// <summary>
         /// Каталог FTP-сервера с SylaRia/SylaRiaWin.inf и SylaRia/SylaRiaWin.gz, FTP-сервер из python3-pyftpdlib
         /// </summary>
-        private static Process StartFtp(string version, int port)
+        private static Process StartFtp(string version, int port, byte[] archive)
         {
             string root = Path.Combine(Directory.GetCurrentDirectory(), "ftp");
             Directory.CreateDirectory(Path.Combine(root, "SylaRia"));
@@ -24,6 +24,8 @@ namespace SylaRiaTests
             using (FileStream file = File.Create(Path.Combine(root, "SylaRia", "SylaRiaWin.gz")))
             using (GZipStream zip = new GZipStream(file, CompressionMode.Compress))
                 zip.Write(NewLibrary, 0, NewLibrary.Length);
+            if (archive != null)
+                File.WriteAllBytes(Path.Combine(root, "SylaRia", "SylaRiaWin.gz"), archive);
             Process ftp = Process.Start(new ProcessStartInfo("/usr/bin/python3",
                 "-m pyftpdlib -i 127.0.0.1 -p " + port + " -d " + root + " -u sylaria -P secret") { UseShellExecute = false, RedirectStandardError = true });
             TestPlace.WaitFor(() =>
@@ -43,11 +45,11 @@ namespace SylaRiaTests
         /// <summary>
         /// Запуск SylaRia, у которого FTP обновления отдает версию version
         /// </summary>
-        private static void WithFtp(string version, Action<SylaRiaClass> check)
+        private static void WithFtp(string version, Action<SylaRiaClass> check, byte[] archive = null)
         {
             int port = TestPlace.FreePort();
             using (TestPlace place = new TestPlace(FtpSettings(port)))
-            using (Process ftp = StartFtp(version, port))
+            using (Process ftp = StartFtp(version, port, archive))
             {
                 try
                 {
@@ -84,6 +86,35 @@ namespace SylaRiaTests
                 Assert.False(File.Exists("Update\\SylaRiaWin.dll"));
                 Assert.False(File.Exists("Update\\SylaRiaWin.inf"));
             });
+        }
+
+        private static bool Logged(string text)
+        {
+            return File.Exists("loyconq.log") && File.ReadAllText("loyconq.log").Contains(text);
+        }
+
+        [Fact]
+        public void MalformedVersionIsLoggedAndDoesNotStopTheHost()
+        {
+            WithFtp("1.3.0.x", sylaria =>
+            {
+                TestPlace.WaitFor(() => Logged("Ошибка обновления"), 20);
+                Assert.True(Logged("Ошибка обновления"));
+                Assert.False(sylaria.IsUpdated());
+                Assert.Equal(1500m, sylaria.Balance(TestPlace.Card));
+            });
+        }
+
+        [Fact]
+        public void CorruptArchiveLeavesNoModuleForTheUpdater()
+        {
+            WithFtp("1.3.0.0", sylaria =>
+            {
+                TestPlace.WaitFor(() => Logged("Ошибка распаковки SylaRiaWin.gz"), 20);
+                Assert.True(Logged("Ошибка распаковки SylaRiaWin.gz"));
+                Assert.False(File.Exists("Update\\SylaRiaWin.dll"));
+                Assert.False(sylaria.IsUpdated());
+            }, new byte[] { 31, 139, 8, 0, 0, 0, 0, 0, 0, 255, 255, 255, 255, 255, 255, 255 });
         }
     }
 }
