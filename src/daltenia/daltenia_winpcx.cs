@@ -71,7 +71,7 @@ namespace daltenia
 
             CardInfo = new CardInfoItem();
             CardInfo.Name = "BNS";
-            CardInfo.Value = ((int)(((Double)response.Sale.Card.CardActiveBalance) * 100)).ToString();
+            CardInfo.Value = ((int)(response.Sale.Card.CardActiveBalance * 100)).ToString();
             CardInfo.Type = "S";
             CardInfo.Relation = "T";
             ars.CardInfo.AddItem(CardInfo);
@@ -139,9 +139,9 @@ namespace daltenia
             }
             Int32 BalanceMax;
             if (ChequeItemsCount > 0)
-                BalanceMax = (int)((Double)this.lc.ChequeItems(ir.ClientID, "1", "get", Items) * 100);
+                BalanceMax = (int)(this.lc.ChequeItems(ir.ClientID, "1", "get", Items) * 100);
             else
-                BalanceMax = (int)((Double)this.lc.Cheque(ir.ClientID, "1", (decimal)100000000, "get") * 100);
+                BalanceMax = (int)(this.lc.Cheque(ir.ClientID, "1", (decimal)100000000, "get") * 100);
             lc.lct.WriteLog("GetInfoResultBalanceRequest: " + BalanceMax.ToString());
             if (BalanceMax < 0)
             {
@@ -154,7 +154,7 @@ namespace daltenia
             lc.lct.WriteLog("GetInfo: Begin Fill Items");
             CardInfoItem CardInfo = new CardInfoItem();
             CardInfo.Name = "BNS";
-            CardInfo.Value = ((int)((BalanceMax) * 100)).ToString();
+            CardInfo.Value = BalanceMax.ToString();
             CardInfo.Type = "S";
             CardInfo.Relation = "N";
             ars.CardInfo.AddItem(CardInfo);
@@ -212,7 +212,7 @@ namespace daltenia
                 PaymentItem PI = (PaymentItem)arq.Payment.GetItem(i);
                 if (PI.PayMeans == "P")
                 {
-                    int ChequeSum = (int)((Double)this.lc.Cheque(arq.ClientID, "", (decimal)100000000, "get") * 100);
+                    int ChequeSum = (int)(this.lc.Cheque(arq.ClientID, "", (decimal)100000000, "get") * 100);
                     ars.MaxChequePoints = ChequeSum.ToString();
                     if (ChequeSum >= Convert.ToInt32(PI.Amount))
                     {
@@ -234,7 +234,7 @@ namespace daltenia
 
                         CardInfo = new CardInfoItem();
                         CardInfo.Name = "BNS";
-                        CardInfo.Value = ((int)(((Double)response.Sale.Card.CardActiveBalance) * 100)).ToString();
+                        CardInfo.Value = ((int)(response.Sale.Card.CardActiveBalance * 100)).ToString();
                         CardInfo.Type = "S";
                         CardInfo.Relation = "T";
                         ars.CardInfo.AddItem(CardInfo);
@@ -306,11 +306,11 @@ namespace daltenia
                 return -1;
             Int32 Balance;
             if (ChequeItemsCount > 0)
-                Balance = (int)((Double)this.lc.ChequeItems(arq.ClientID, CheckLocation, "get", Items) * 100);
+                Balance = (int)(this.lc.ChequeItems(arq.ClientID, CheckLocation, "get", Items) * 100);
             else
             {
                 int Summ = Convert.ToInt32(arq.Amount);
-                Balance = (int)((Double)this.lc.Cheque(arq.ClientID, CheckLocation, Summ / 100m, "get") * 100);
+                Balance = (int)(this.lc.Cheque(arq.ClientID, CheckLocation, Summ / 100m, "get") * 100);
             }
             if (Balance >= 0)
             {
@@ -335,7 +335,7 @@ namespace daltenia
                 ars.ChequeMessage = Buf;
                 CardInfoItem CardInfo = new CardInfoItem();
                 CardInfo.Name = "BNS";
-                CardInfo.Value = ((int)(((Double)response.Sale.Card.CardActiveBalance) * 100)).ToString();
+                CardInfo.Value = ((int)(response.Sale.Card.CardActiveBalance * 100)).ToString();
                 CardInfo.Type = "S";
                 CardInfo.Relation = "T";
                 ars.CardInfo.AddItem(CardInfo);

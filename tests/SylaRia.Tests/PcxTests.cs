@@ -60,6 +60,13 @@ namespace SylaRiaTests
                 Assert.Equal(1500m, decimal.Parse(pcx.FindCardInfoItem(ars.CardInfo, "AB", "S", "T").Value));
                 Assert.Equal("150000", pcx.FindCardInfoItem(ars.CardInfo, "BNS", "S", "T").Value);
                 Assert.Equal(-214, pcx.GetInfo("2550000000999", 0, pcx.CreateAuthResponse()));
+                // Баланс 1024.10 после покупки: баллы в копейках без потери копейки
+                ars = pcx.CreateAuthResponse();
+                Assert.Equal(0, pcx.AuthPoints(Purchase(pcx, 50086, false), ars));
+                Assert.Equal("102410", pcx.FindCardInfoItem(ars.CardInfo, "BNS", "S", "T").Value);
+                ars = pcx.CreateAuthResponse();
+                Assert.Equal(0, pcx.GetInfo(TestPlace.Card, 0, ars));
+                Assert.Equal("102410", pcx.FindCardInfoItem(ars.CardInfo, "BNS", "S", "T").Value);
             }
         }
 
@@ -74,12 +81,13 @@ namespace SylaRiaTests
                 ChequeItem item = pcx.CreateChequeItem();
                 item.Product = "A";
                 item.Quantity = 1;
-                item.Amount = "100000";
+                item.Amount = "103510";
                 ir.AddChequeItem(item);
                 AuthResponse ars = pcx.CreateAuthResponse();
                 Assert.Equal(0, pcx.GetInfo_V1(ir, ars));
-                Assert.Equal("99000", ars.MaxChequePoints);
-                Assert.Equal("99000", pcx.FindCardInfoItem(ars.CardInfo, "AB", "S", "N").Value);
+                Assert.Equal("102410", ars.MaxChequePoints);
+                Assert.Equal("102410", pcx.FindCardInfoItem(ars.CardInfo, "AB", "S", "N").Value);
+                Assert.Equal("102410", pcx.FindCardInfoItem(ars.CardInfo, "BNS", "S", "N").Value);
                 Assert.Equal(TestPlace.Card, pcx.FindCardInfoItem(ars.CardInfo, "EAN13", "S", "N").Value);
             }
         }
