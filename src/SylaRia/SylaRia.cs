@@ -76,7 +76,7 @@ namespace SylaRia
         /// <summary>
         /// Бонуса, начисленные по транзакции
         /// </summary>
-        internal decimal iRKBonus;
+        internal decimal dRKBonus;
         /// <summary>
         /// Номер карты для отмены операции при отсутствии интернета
         /// </summary>
@@ -84,7 +84,7 @@ namespace SylaRia
         /// <summary>
         /// Сумма покупки для отмены операции при отсутствии интернета
         /// </summary>
-        internal int tmpCard2;
+        internal int tmpSumm;
         /// <summary>
         /// Объект, реализующий функции расчета скидки
         /// </summary>
@@ -1914,9 +1914,9 @@ namespace SylaRia
                 cmn.sHttpProxy = GetAddParameter(
                     "Адрес прокси сервера",
                     cmn.sHttpProxy);
-                cmn.sHttpPort = GetAddParameter(
+                cmn.iHttpPort = GetAddParameter(
                     "Порт прокси сервера",
-                    cmn.sHttpPort);
+                    cmn.iHttpPort);
                 cmn.sProxyUser = GetAddParameter(
                     "Пользователь прокси сервера",
                     cmn.sProxyUser);
@@ -2265,7 +2265,7 @@ namespace SylaRia
                 FtpWebRequest request = (FtpWebRequest)WebRequest.Create(cmn.sFTP);
                 if (cmn.bUseProxy)
                 {
-                    WebProxy proxy = new WebProxy(cmn.sHttpProxy, cmn.sHttpPort);
+                    WebProxy proxy = new WebProxy(cmn.sHttpProxy, cmn.iHttpPort);
                     proxy.Credentials =
                         new NetworkCredential(cmn.sProxyUser, cmn.sProxyPassword, cmn.sProxyDomain);
                     request.Proxy = proxy;
@@ -2498,7 +2498,7 @@ namespace SylaRia
                 request = (FtpWebRequest)WebRequest.Create(cmn.sFTP + @"/" + cmn.sBankFolder + @"/SylaRia/" + sName);
             if (cmn.bUseProxy)
             {
-                WebProxy proxy = new WebProxy(cmn.sHttpProxy, cmn.sHttpPort);
+                WebProxy proxy = new WebProxy(cmn.sHttpProxy, cmn.iHttpPort);
                 proxy.Credentials =
                     new NetworkCredential(cmn.sProxyUser, cmn.sProxyPassword, cmn.sProxyDomain);
                 request.Proxy = proxy;

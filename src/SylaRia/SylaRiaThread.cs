@@ -448,7 +448,7 @@ namespace SylaRia
             request.ReadWriteTimeout = cmn.iTimeout * 1000;
             if (cmn.bUseProxy)
             {
-                WebProxy proxy = new WebProxy(cmn.sHttpProxy, cmn.sHttpPort);
+                WebProxy proxy = new WebProxy(cmn.sHttpProxy, cmn.iHttpPort);
                 proxy.Credentials =
                     new NetworkCredential(cmn.sProxyUser, cmn.sProxyPassword, cmn.sProxyDomain);
                 request.Proxy = proxy;

@@ -205,16 +205,16 @@ namespace daltenia
             int WriteOff = 0;
             int TotalSumm = 0;
             int Bonus;
-            string CheckLocation = "";
+            string Receipt = "";
 
             for (int i = 0; i < PaymentItemsCount; i++)
             {
                 PaymentItem PI = (PaymentItem)arq.Payment.GetItem(i);
                 if (PI.PayMeans == "P")
                 {
-                    int ChequeSum = (int)(this.lc.Cheque(arq.ClientID, "", (decimal)100000000, "get") * 100);
-                    ars.MaxChequePoints = ChequeSum.ToString();
-                    if (ChequeSum >= Convert.ToInt32(PI.Amount))
+                    int MaxPoints = (int)(this.lc.Cheque(arq.ClientID, "", (decimal)100000000, "get") * 100);
+                    ars.MaxChequePoints = MaxPoints.ToString();
+                    if (MaxPoints >= Convert.ToInt32(PI.Amount))
                     {
                         SylaRia.Transaction response = lc.GetTransaction();
                         ars.Transaction.ID = response.TransactionID;
@@ -296,21 +296,21 @@ namespace daltenia
                         lc.lct.WriteLog("Params: " + Name + Value);
                         if (Name == "RECEIPT")
                         {
-                            CheckLocation = Value;
+                            Receipt = Value;
                         }
                     }
                 }
             }
             
-            if (CheckLocation == String.Empty)
+            if (Receipt == String.Empty)
                 return -1;
             Int32 Balance;
             if (ChequeItemsCount > 0)
-                Balance = (int)(this.lc.ChequeItems(arq.ClientID, CheckLocation, "get", Items) * 100);
+                Balance = (int)(this.lc.ChequeItems(arq.ClientID, Receipt, "get", Items) * 100);
             else
             {
                 int Summ = Convert.ToInt32(arq.Amount);
-                Balance = (int)(this.lc.Cheque(arq.ClientID, CheckLocation, Summ / 100m, "get") * 100);
+                Balance = (int)(this.lc.Cheque(arq.ClientID, Receipt, Summ / 100m, "get") * 100);
             }
             if (Balance >= 0)
             {
