@@ -553,8 +553,7 @@ namespace SylaRia
             decimal dChequeSum,
             System.Object posObj)
         {
-            POSServ poss = new POSServ();
-            poss = (POSServ)posObj;
+            POSServ poss = (POSServ)posObj;
             lct.cmn.sOrganization = poss.OrgUnit;
             lct.cmn.sBusinessUnit = poss.BuisnessUnit;
             lct.cmn.sPOS = poss.POS;
@@ -715,8 +714,7 @@ namespace SylaRia
         /// <param name="posObj">Объект POS</param>
         public void CancelTransaction2(string sCardNumber, string sTRansID, System.Object posObj)
         {
-            POSServ poss = new POSServ();
-            poss = (POSServ)posObj;
+            POSServ poss = (POSServ)posObj;
             lct.cmn.sOrganization = poss.OrgUnit;
             lct.cmn.sBusinessUnit = poss.BuisnessUnit;
             lct.cmn.sPOS = poss.POS;
@@ -737,8 +735,7 @@ namespace SylaRia
             System.Object oaiItems,
             System.Object posObj)
         {
-            POSServ poss = new POSServ();
-            poss = (POSServ)posObj;
+            POSServ poss = (POSServ)posObj;
             lct.cmn.sOrganization = poss.OrgUnit;
             lct.cmn.sBusinessUnit = poss.BuisnessUnit;
             lct.cmn.sPOS = poss.POS;
@@ -746,7 +743,6 @@ namespace SylaRia
             Item[] itItems = new Item[ai.GetCount()];
             for (int i = 0; i < ai.GetCount(); i++)
             {
-                itItems[i] = new Item();
                 itItems[i] = ai.GetItemAt(i);
             }
             decimal ret = ChequeItems(
@@ -793,8 +789,7 @@ namespace SylaRia
             DateTime dtPurchaseDate,
             System.Object posObj)
         {
-            POSServ poss = new POSServ();
-            poss = (POSServ)posObj;
+            POSServ poss = (POSServ)posObj;
             lct.cmn.sOrganization = poss.OrgUnit;
             lct.cmn.sBusinessUnit = poss.BuisnessUnit;
             lct.cmn.sPOS = poss.POS;
@@ -843,8 +838,7 @@ namespace SylaRia
             System.Object oaiItems,
             System.Object posObj)
         {
-            POSServ poss = new POSServ();
-            poss = (POSServ)posObj;
+            POSServ poss = (POSServ)posObj;
             lct.cmn.sOrganization = poss.OrgUnit;
             lct.cmn.sBusinessUnit = poss.BuisnessUnit;
             lct.cmn.sPOS = poss.POS;
@@ -852,7 +846,6 @@ namespace SylaRia
             Item[] itItems = new Item[ai.GetCount()];
             for (int i = 0; i < ai.GetCount(); i++)
             {
-                itItems[i] = new Item();
                 itItems[i] = ai.GetItemAt(i);
             }
             decimal ret = lct.GoodsReturnItems(
@@ -888,8 +881,7 @@ namespace SylaRia
         /// <returns>Объект POS</returns>
         public POSServ CreatePOSServ()
         {
-            POSServ posserv = new POSServ();
-            return posserv;
+            return new POSServ();
         }
 
         /// <summary>
@@ -925,8 +917,7 @@ namespace SylaRia
             int dChequeSum,
             System.Object posObj)
         {
-            POSServ poss = new POSServ();
-            poss = (POSServ)posObj;
+            POSServ poss = (POSServ)posObj;
             lct.cmn.sOrganization = poss.OrgUnit;
             lct.cmn.sBusinessUnit = poss.BuisnessUnit;
             lct.cmn.sPOS = poss.POS;
@@ -1030,8 +1021,7 @@ namespace SylaRia
             System.Object oaiItems,
             System.Object posObj)
         {
-            POSServ poss = new POSServ();
-            poss = (POSServ)posObj;
+            POSServ poss = (POSServ)posObj;
             lct.cmn.sOrganization = poss.OrgUnit;
             lct.cmn.sBusinessUnit = poss.BuisnessUnit;
             lct.cmn.sPOS = poss.POS;
@@ -1079,8 +1069,7 @@ namespace SylaRia
             string sPurchaseDate,
             System.Object posObj)
         {
-            POSServ poss = new POSServ();
-            poss = (POSServ)posObj;
+            POSServ poss = (POSServ)posObj;
             lct.cmn.sOrganization = poss.OrgUnit;
             lct.cmn.sBusinessUnit = poss.BuisnessUnit;
             lct.cmn.sPOS = poss.POS;
@@ -1129,13 +1118,11 @@ namespace SylaRia
             System.Object oaiItems,
             System.Object posObj)
         {
-            POSServ poss = new POSServ();
-            poss = (POSServ)posObj;
+            POSServ poss = (POSServ)posObj;
             lct.cmn.sOrganization = poss.OrgUnit;
             lct.cmn.sBusinessUnit = poss.BuisnessUnit;
             lct.cmn.sPOS = poss.POS;
             ArrayItems ai = (ArrayItems)oaiItems;
-            int dCount = ai.GetCount();
             int ret = GoodsReturnItems100(
                 sCardNumber,
                 sReturnNumber,
@@ -1281,7 +1268,6 @@ namespace SylaRia
             Item[] itItems = new Item[ai.GetCount()];
             for (int i = 0; i < ai.GetCount(); i++)
             {
-                itItems[i] = new Item();
                 itItems[i] = ai.GetItemAt(i);
                 itItems[i].Price = (itItems[i].Price / 100);
                 itItems[i].Quantity = (itItems[i].Quantity/1000);
@@ -1318,15 +1304,13 @@ namespace SylaRia
             Item[] itItems = new Item[ai.GetCount()];
             for (int i = 0; i < ai.GetCount(); i++)
             {
-                itItems[i] = new Item();
                 itItems[i] = ai.GetItemAt(i);
             }
-            decimal dReturn = ChequeItems(
+            return ChequeItems(
                 sCardNumber,
                 sChequeNumber,
                 "get",
                 itItems);
-            return dReturn;
         }
 
         /// <summary>
@@ -1499,16 +1483,14 @@ namespace SylaRia
             Item[] itItems = new Item[ai.GetCount()];
             for (int i = 0; i < ai.GetCount(); i++)
             {
-                itItems[i] = new Item();
                 itItems[i] = ai.GetItemAt(i);
             }
-            decimal ret = lct.GoodsReturnItems(
+            return lct.GoodsReturnItems(
                 sCardNumber,
                 sReturnNumber,
                 sPurchaseNumber,
                 dtPurchaseDate,
                 itItems);
-            return ret;
         }
 
         /// <summary>
@@ -1560,7 +1542,6 @@ namespace SylaRia
             Item[] itItems = new Item[ai.GetCount()];
             for (int i = 0; i < ai.GetCount(); i++)
             {
-                itItems[i] = new Item();
                 itItems[i] = ai.GetItemAt(i);
                 itItems[i].Price = (itItems[i].Price / 100);
                 itItems[i].Quantity = (itItems[i].Quantity / 1000);
@@ -1704,12 +1685,10 @@ namespace SylaRia
         /// <returns>Зашифрованная/дешифрованная строка номера карты</returns>
         internal string Crypt(string str)
         {
-            char[] cchars = new char[str.Length];
-            cchars = str.ToCharArray();
+            char[] cchars = str.ToCharArray();
             for (int i = 0; i < str.Length; i++)
                 cchars[i] = (char)(cchars[i] ^ 97);
-            string crypted = new string(cchars);
-            return crypted;
+            return new string(cchars);
         }
 
         /// <summary>
