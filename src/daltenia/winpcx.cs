@@ -97,7 +97,6 @@ namespace daltenia
             CardInfo.Relation = "T";
             ars.CardInfo.AddItem(CardInfo);
 
-            arsObj = ars;
             return 0;
         }
 
@@ -133,7 +132,7 @@ namespace daltenia
                 Items[i].PositionNumber = i + 1;
                 Items[i].Article = CI.Product;
                 Items[i].Summ = (decimal)((Convert.ToDouble(CI.Amount) / 100));
-                Items[i].Quantity = (decimal)((double)(CI.Quantity));
+                Items[i].Quantity = (decimal)CI.Quantity;
                 Items[i].Price = Items[i].Summ /  Items[i].Quantity;
                 Items[i].SummDiscounted = Items[i].Summ;
             }
@@ -141,7 +140,7 @@ namespace daltenia
             if (ChequeItemsCount > 0)
                 BalanceMax = (int)(this.lc.ChequeItems(ir.ClientID, "1", "get", Items) * 100);
             else
-                BalanceMax = (int)(this.lc.Cheque(ir.ClientID, "1", (decimal)100000000, "get") * 100);
+                BalanceMax = (int)(this.lc.Cheque(ir.ClientID, "1", 100000000m, "get") * 100);
             lc.lct.WriteLog("GetInfoResultBalanceRequest: " + BalanceMax.ToString());
             if (BalanceMax < 0)
             {
@@ -175,7 +174,7 @@ namespace daltenia
 
             CardInfo = new CardInfoItem();
             CardInfo.Name = "AB";
-            CardInfo.Value = ((int)((BalanceMax))).ToString();
+            CardInfo.Value = BalanceMax.ToString();
             CardInfo.Type = "S";
             CardInfo.Relation = "N";
             ars.CardInfo.AddItem(CardInfo);
@@ -191,7 +190,6 @@ namespace daltenia
             ars.MaxChequePoints = BalanceMax.ToString();
             ars.Cheque = ir.Cheque;
             ars.Extensions = ir.Extensions;
-            arsObj = ars;
             return 0;
         }
 
@@ -212,7 +210,7 @@ namespace daltenia
                 PaymentItem PI = (PaymentItem)arq.Payment.GetItem(i);
                 if (PI.PayMeans == "P")
                 {
-                    int MaxPoints = (int)(this.lc.Cheque(arq.ClientID, "", (decimal)100000000, "get") * 100);
+                    int MaxPoints = (int)(this.lc.Cheque(arq.ClientID, "", 100000000m, "get") * 100);
                     ars.MaxChequePoints = MaxPoints.ToString();
                     if (MaxPoints >= Convert.ToInt32(PI.Amount))
                     {
@@ -277,7 +275,7 @@ namespace daltenia
                 Items[i].PositionNumber = i + 1;
                 Items[i].Article = CI.Product;
                 Items[i].Summ = (decimal)((Convert.ToDouble(CI.Amount) / 100));
-                Items[i].Quantity = (decimal)((double)(CI.Quantity));
+                Items[i].Quantity = (decimal)CI.Quantity;
                 Items[i].Price = Items[i].Summ / Items[i].Quantity;
                 Items[i].SummDiscounted = Items[i].Summ;
             }
@@ -424,7 +422,6 @@ namespace daltenia
             rrs.TransactionID = lc.GetTransactionID();
             rrs.OperatorMessage = lc.GetMessage();
             rrs.ChequeMessage = lc.GetMessage();
-            rrsObj = rrs;
             return PcxCode(Return);
         }
 
@@ -440,7 +437,7 @@ namespace daltenia
         {
             string Message = "";
 
-            switch ((long)errCode)
+            switch (errCode)
             {
                 case 2:
                     Message = "Сеанс связи с ПЦ выполнен успешно, но истек лимит времени";
@@ -596,32 +593,28 @@ namespace daltenia
 
         public AuthRequest CreateAuthRequest()
         {
-            AuthRequest ar = new AuthRequest();
-            return ar;
+            return new AuthRequest();
         }
 
 
 
         public AuthResponse CreateAuthResponse()
         {
-            AuthResponse ar = new AuthResponse();
-            return ar;
+            return new AuthResponse();
         }
 
 
 
         public PaymentItem CreatePaymentItem()
         {
-            PaymentItem pi = new PaymentItem();
-            return pi;
+            return new PaymentItem();
         }
 
 
 
         public ChequeItem CreateChequeItem()
         {
-            ChequeItem ci = new ChequeItem();
-            return ci;
+            return new ChequeItem();
         }
 
 
@@ -633,8 +626,6 @@ namespace daltenia
 
         public Int64 Activate( AuthRequest oarq,  AuthResponse oars)
         {
-            AuthResponse ars = (AuthResponse)oars;
-            oars = ars;
             return 0;
         }
 
@@ -797,40 +788,35 @@ namespace daltenia
 
         public LinkRequest CreateLinkRequest()
         {
-            LinkRequest lr = new LinkRequest();
-            return lr;
+            return new LinkRequest();
         }
 
 
 
         public ReplaceRequest CreateReplaceRequest()
         {
-            ReplaceRequest rr = new ReplaceRequest();
-            return rr;
+            return new ReplaceRequest();
         }
 
 
 
         public Transaction CreateTransaction()
         {
-            Transaction t = new Transaction();
-            return t;
+            return new Transaction();
         }
 
 
 
         public RefundRequest CreateRefundRequest()
         {
-            RefundRequest rr = new RefundRequest();
-            return rr;
+            return new RefundRequest();
         }
 
 
 
         public RefundResponse CreateRefundResponse()
         {
-            RefundResponse rr = new RefundResponse();
-            return rr;
+            return new RefundResponse();
         }
 
 
@@ -838,80 +824,70 @@ namespace daltenia
 
         public Extension CreateExtension()
         {
-            Extension e = new Extension();
-            return e;
+            return new Extension();
         }
 
 
 
         public InfoRequest CreateInfoRequest()
         {
-            InfoRequest ir = new InfoRequest();
-            return ir;
+            return new InfoRequest();
         }
 
 
 
         public InfoDeals CreateInfoDealsResponse()
         {
-            InfoDeals id = new InfoDeals();
-            return id;
+            return new InfoDeals();
         }
 
 
 
         public AuthDealsRequest CreateAuthDealsRequest()
         {
-            AuthDealsRequest adr = new AuthDealsRequest();
-            return adr;
+            return new AuthDealsRequest();
         }
 
 
 
         public Deal CreateDeal()
         {
-            Deal d = new Deal();
-            return d;
+            return new Deal();
         }
 
 
 
         public DirectRequest CreateDirectRequest()
         {
-            DirectRequest dr = new DirectRequest();
-            return dr;
+            return new DirectRequest();
         }
 
 
 
         public IssueDealRequest CreateIssueDealRequest()
         {
-            IssueDealRequest idr = new IssueDealRequest();
-            return idr;
+            return new IssueDealRequest();
         }
 
 
 
         public IssueDealResponse CreateIssueDealResponse()
         {
-            IssueDealResponse idr = new IssueDealResponse();
-            return idr;
+            return new IssueDealResponse();
         }
 
 
 
         public CardInfoItem CreateCardInfoItemt()
         {
-            CardInfoItem cii = new CardInfoItem();
-            return cii;
+            return new CardInfoItem();
         }
 
 
 
         public FmtCardInfoItem CreateCardInfoItem()
         {
-            FmtCardInfoItem f = new FmtCardInfoItem();
-            return f;
+            return new FmtCardInfoItem();
         }
 
     }
