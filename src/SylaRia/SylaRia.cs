@@ -2270,7 +2270,7 @@ namespace SylaRia
                 }
                 // Процедура обновления
                 CheckUpdate(sUpd, "exe");
-                string sUpdater = "LoyUpd.exe";
+                string sUpdater = sUpd + ".exe";
                 if (!bUpdaterStarted)
                 {
                     // Если есть свежий Loyupd.exe - заменяем его
@@ -2285,9 +2285,9 @@ namespace SylaRia
                     }
                     // Запускаем Loyupd.exe если есть хоть какие-то обновления
                     if (File.Exists(sUpdater) &
-                        (File.Exists(sUpdateDir + "\\SylaRiaWin.dll") | 
-                        File.Exists(sUpdateDir + "\\LoyTerm.exe") |
-                        File.Exists(sUpdateDir + "\\SylaRiaHelp.docx")))
+                        (File.Exists(sUpdateDir + "\\" + sDll + ".dll") | 
+                        File.Exists(sUpdateDir + "\\" + sTerm + ".exe") |
+                        File.Exists(sUpdateDir + "\\" + sHelp + ".docx")))
                     {
                         bUpdaterStarted = true;
                         System.Diagnostics.Process.Start(sUpdater);
@@ -2354,7 +2354,7 @@ namespace SylaRia
             if (sUnit == sDll)
                 sOldVer = cmn.ver.sVersion;
             else
-                if (sUnit.ToLower() == "loyterm")
+                if (sUnit == sTerm)
                 {
                     sOldVer = cmn.ver.sTermVersion;
                     if (sOldVer == string.Empty)
